@@ -1,0 +1,9 @@
+namespace Briteza.CommonAccessories
+{
+	public enum AudioJackState
+	{
+		Enabled,
+		Disabled,
+		Failed
+	}
+}

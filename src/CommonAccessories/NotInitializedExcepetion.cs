@@ -1,0 +1,11 @@
+using System;
+
+namespace Briteza.CommonAccessories
+{
+	/// <summary>
+	/// Thrown by a device call made before Initialize succeeds or after Uninitialize.
+	/// </summary>
+	public class NotInitializedExcepetion : Exception
+	{
+	}
+}

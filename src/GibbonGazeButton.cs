@@ -1,0 +1,10 @@
+namespace Briteza.GibbonGazeAccessories.Net
+{
+	public enum GibbonGazeButton
+	{
+		Triangle,
+		Square,
+		VolumeDown,
+		VolumeUp
+	}
+}

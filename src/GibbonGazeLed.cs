@@ -1,0 +1,10 @@
+namespace Briteza.GibbonGazeAccessories.Net
+{
+	public enum GibbonGazeLed
+	{
+		Triangle,
+		Square,
+		VolumeDown,
+		VolumeUp
+	}
+}
