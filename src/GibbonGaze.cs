@@ -333,8 +333,8 @@ namespace Briteza.GibbonGazeAccessories.Net
 					return;
 				// This is the fraction of the duration that has passed. For example, 500 ms into a
 				// 1000 ms fade from 0.0 to 1.0 gives 0.5, which writes 50. Values past 1.0 are
-				// capped by the clamp below.
-				var elapsed = (float)(Environment.TickCount - _startTick) / Duration;
+				// capped at 1.0, so a late tick still writes the target.
+				var elapsed = Math.Min((float)(Environment.TickCount - _startTick) / Duration, 1.0f);
 				var change = (ToIntensity - FromIntensity) * elapsed;
 				var intensity = Clamp((uint)((FromIntensity + change) * 100.0f), 0, 100);
 				_setIntensityCallback?.Invoke((uint)GibbonGazeToSusiLed(Led), intensity);

@@ -103,9 +103,11 @@ namespace Briteza.GibbonGazeAccessories.Net.Tests
 		{
 			_gaze.AnimateLedIntensity(GibbonGazeLed.Triangle, 0, 1, 60000);
 			_gaze.SetLedIntensity(GibbonGazeLed.Triangle, 0.25f);
+			_gaze.AnimateLedIntensity(GibbonGazeLed.VolumeDown, 0.25f, 0.75f, 10);
 			_gaze.AnimateLedIntensity(GibbonGazeLed.Square, 0, 1, 50);
 			Assert.True(SpinWait.SpinUntil(() => _gaze.GetLedIntensity(GibbonGazeLed.Square) == 1.0f, 5000));
 			Assert.Equal(0.25f, _gaze.GetLedIntensity(GibbonGazeLed.Triangle));
+			Assert.Equal(0.75f, _gaze.GetLedIntensity(GibbonGazeLed.VolumeDown));
 			SusiWrapper.SusiLedSetIntensity(11, 0);
 			_gaze.AnimateLedIntensity(GibbonGazeLed.VolumeUp, 0, 1, 50);
 			Assert.True(SpinWait.SpinUntil(() => _gaze.GetLedIntensity(GibbonGazeLed.VolumeUp) == 1.0f, 5000));
