@@ -142,7 +142,6 @@ namespace Briteza.GibbonGazeAccessories.Net
 			var intensityUInt = Clamp((uint)(intensity * 100.0f), 0, 100);
 			lock (_animationLock)
 			{
-				LedIntensityAnimation _;
 				// Drops any fade on this LED first; otherwise the next timer tick would overwrite
 				// the value set here.
 				_ledAnimations.TryRemove(led, out _);
@@ -554,7 +553,6 @@ namespace Briteza.GibbonGazeAccessories.Net
 				}
 				foreach (var finised in finishedAnimations)
 				{
-					LedIntensityAnimation _;
 					_ledAnimations.TryRemove(finised, out _);
 				}
 				// The timer stops itself once every fade is done.
