@@ -207,7 +207,7 @@ namespace Briteza.GibbonGazeAccessories.Net
 		{
 			if (!_initialized)
 				throw new NotInitializedExcepetion();
-			var result = (ushort) 0;
+			ushort result = 0;
 			// The enum value is the command byte sent to the battery at address 22 on SMBus 1.
 			var cmd = (byte) BatteryInfoToSusiBatteryInfo(info);
 			lock (_animationLock)
@@ -233,20 +233,20 @@ namespace Briteza.GibbonGazeAccessories.Net
 				var driverVersion = new Version(
 					(int) valueUint >> 24,
 					(int) (valueUint >> 16) & 0xFF,
-					(int) (valueUint >> 0) & 0xFFFF);
+					(int) valueUint & 0xFFFF);
 				SusiWrapper.SusiBoardGetValue(LibraryVersionId, ref valueUint);
 				var libraryVersion = new Version(
 					(int) valueUint >> 24,
 					(int) (valueUint >> 16) & 0xFF,
-					(int) (valueUint >> 0) & 0xFFFF);
+					(int) valueUint & 0xFFFF);
 				SusiWrapper.SusiBoardGetValue(FirmwareVersionId, ref valueUint);
 				var firmwareVersion = new Version(
 					(int) valueUint >> 24,
 					(int) (valueUint >> 16) & 0xFF,
-					(int) (valueUint >> 0) & 0xFFFF);
+					(int) valueUint & 0xFFFF);
 				// The buffer capacity and the length passed to the native call must match. The
 				// native side updates buffLen.
-				var buffLen = (uint) 256;
+				uint buffLen = 256;
 				var valueBuilder = new StringBuilder((int) buffLen);
 				SusiWrapper.SusiBoardGetStringA(BiosVersionId, valueBuilder, ref buffLen);
 				var biosVersion = valueBuilder.ToString();
